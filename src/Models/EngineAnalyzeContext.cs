@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AnalyzeKit.Proto.Messages;
 using LUE.Logging;
+using Log = AnalyzeKit.Proto.Messages.Log;
 using Nito.AsyncEx;
 using AnalyzeUI.Engine.Services;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using AnalyzeKit.Storage.Persistence;
 using AnalyzeUI.Engine.Interfaces;
 using AnalyzeUI.Engine.Models.Data;
 using AnalyzeUI.Engine.Models.Data.Sources;

@@ -7,7 +7,6 @@ using AnalyzeKit.Factory.Search;
 using AnalyzeKit.Factory.Snapshot;
 using AnalyzeKit.Proto.Messages;
 using AnalyzeKit.Storage;
-using AnalyzeKit.Utils;
 using AnalyzeUI.Engine.Models.Data;
 using LUE.Dialogs;
 using LUE.Localization;

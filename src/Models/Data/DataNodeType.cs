@@ -41,5 +41,8 @@ public enum DataNodeType
     AppCategory_CloudBackup = 30,
     AppCategory_Note = 31,
     AppCategory_VideoSurveillance = 32,
-    AppCategory_SyncAssistant = 33
+    AppCategory_SyncAssistant = 33,
+    Json = 34,
+    None = 35,
+    Category_Others = 36
 }

@@ -1,0 +1,82 @@
+// Replacement of Swordfish.NET.Collections' ConcurrentObservableCollection<T>: a thread-safe list
+// whose readers work on an immutable snapshot and whose changes raise collection-change events.
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Collections.Specialized;
+
+namespace Swordfish.NET.Collections
+{
+    public class ConcurrentObservableCollection<T> : IEnumerable<T>, INotifyCollectionChanged
+    {
+        private readonly object sync = new object();
+        private ImmutableList<T> items = ImmutableList<T>.Empty;
+
+        /// <summary>
+        /// In compatible mode every change is raised as a single-item event (or Reset for Clear),
+        /// which is the only form WPF's collection views accept; this replacement always raises
+        /// that form.
+        /// </summary>
+        public ConcurrentObservableCollection(bool compatibleMode = false)
+        {
+        }
+
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
+
+        /// <summary>
+        /// A snapshot of the items at the time of the call; later changes do not alter it.
+        /// </summary>
+        public ImmutableList<T> ImmutableList => items;
+
+        public void Add(T item)
+        {
+            int index;
+            lock (sync)
+            {
+                index = items.Count;
+                items = items.Add(item);
+            }
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+        }
+
+        public void Insert(int index, T item)
+        {
+            lock (sync)
+            {
+                items = items.Insert(index, item);
+            }
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+        }
+
+        public bool Remove(T item)
+        {
+            int index;
+            lock (sync)
+            {
+                index = items.IndexOf(item);
+                if (index < 0)
+                {
+                    return false;
+                }
+                items = items.RemoveAt(index);
+            }
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            return true;
+        }
+
+        public void Clear()
+        {
+            lock (sync)
+            {
+                items = ImmutableList<T>.Empty;
+            }
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private void Raise(NotifyCollectionChangedEventArgs args) => CollectionChanged?.Invoke(this, args);
+    }
+}
