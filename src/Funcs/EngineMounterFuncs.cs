@@ -73,11 +73,11 @@ namespace AnalyzeUI.Engine.Funcs
             }
             catch (Exception ex)
             {
-                // OnRestored is only reached on failure; a successful restore reports each file
-                // system through OnMounted.
-                engineContext.MountContext.OnRestored();
                 Log.Error("EngineMounterFuncs.RestoreAsync", ex);
             }
+
+            // OnRestored is reached once the restore has ended, on success and on failure.
+            engineContext.MountContext.OnRestored();
         }
     }
 }

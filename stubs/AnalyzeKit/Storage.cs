@@ -153,7 +153,10 @@ namespace AnalyzeKit.Storage
             {
                 return converter.ToObject(mapper, new DbValue(Convert.FromBase64String((string)token)), mapper.Type, this);
             }
-            return mapper.Type == null ? token.ToObject<object>() : token.ToObject(mapper.Type);
+            // Unresolved types, and stored model blobs that no converter reads, stay as stored.
+            return mapper.Type == null || mapper.Type == typeof(FileSystemRuntime.Node) || mapper.Type == typeof(Models.Sources.SourceFile)
+                ? token.ToObject<object>()
+                : token.ToObject(mapper.Type);
         }
     }
 
