@@ -153,10 +153,12 @@ namespace AnalyzeKit.Storage
             {
                 return converter.ToObject(mapper, new DbValue(Convert.FromBase64String((string)token)), mapper.Type, this);
             }
-            // Unresolved types, and stored model blobs that no converter reads, stay as stored.
-            return mapper.Type == null || mapper.Type == typeof(FileSystemRuntime.Node) || mapper.Type == typeof(Models.Sources.SourceFile)
-                ? token.ToObject<object>()
-                : token.ToObject(mapper.Type);
+            // Stored model blobs that no converter reads stay as their bytes; unresolved types as stored.
+            if (mapper.Type == typeof(FileSystemRuntime.Node) || mapper.Type == typeof(Models.Sources.SourceFile))
+            {
+                return Convert.FromBase64String((string)token);
+            }
+            return mapper.Type == null ? token.ToObject<object>() : token.ToObject(mapper.Type);
         }
     }
 
