@@ -37,6 +37,8 @@ namespace AnalyzeUI.Engine.Models
             info.Icon = plug?.Icon;
             info.Header = plug?.Name ?? parserKey;
             info.Status = ProgressStatus.Waiting;
+            // A new run waits for its own parsers, so the event set by an earlier run is reset.
+            asyncManualResetEvent.Reset();
             // Counts live parsers; the matching decrement happens on Exception or Finished status.
             Interlocked.Increment(ref parserCount);
         }
