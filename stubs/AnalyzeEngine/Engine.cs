@@ -51,6 +51,7 @@ namespace AnalyzeEngine
     {
         private readonly object sync = new object();
         private Dictionary<int, MountItem> mounts = new Dictionary<int, MountItem>();
+        private int nextFsIndex;
 
         public List<string> PluginDirs { get; private set; } = new List<string>();
         public List<Manifest> Manifests { get; private set; } = new List<Manifest>();
@@ -60,6 +61,11 @@ namespace AnalyzeEngine
         public AnalyzeParserActionsGreeter.AnalyzeParserActionsGreeterClient ParserActions { get; private set; }
         public AnalyzeFuncActionsGreeter.AnalyzeFuncActionsGreeterClient FuncActions { get; private set; }
         public AnalyzeResourceActionsGreeter.AnalyzeResourceActionsGreeterClient ResourceActions { get; private set; }
+
+        /// <summary>
+        /// Reads date-like strings as they are written.
+        /// </summary>
+        public static readonly JsonSerializerSettings KeepStrings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
         public static void Log(string message) => Console.Error.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [AnalyzeEngine] {message}");
 
@@ -101,6 +107,7 @@ namespace AnalyzeEngine
             {
                 if (PackageDir == packageDir) return;
                 PackageDir = packageDir;
+                nextFsIndex = 0;
                 var file = MountsFile(packageDir);
                 mounts = File.Exists(file)
                     ? JsonConvert.DeserializeObject<List<MountItem>>(File.ReadAllText(file)).ToDictionary(x => x.FsIndex)
@@ -110,9 +117,17 @@ namespace AnalyzeEngine
 
         public static string MountsFile(string packageDir) => Path.Combine(packageDir, "Mounts.json");
 
+        /// <summary>
+        /// Reserves the next index, so mounts that run at once each get their own.
+        /// </summary>
         public int NextFsIndex()
         {
-            lock (sync) return mounts.Count == 0 ? 0 : mounts.Keys.Max() + 1;
+            lock (sync)
+            {
+                var index = Math.Max(nextFsIndex, mounts.Count == 0 ? 0 : mounts.Keys.Max() + 1);
+                nextFsIndex = index + 1;
+                return index;
+            }
         }
 
         public void AddMount(MountItem item)
@@ -176,10 +191,16 @@ namespace AnalyzeEngine
         }
 
         /// <summary>
-        /// Copies a file, creating the target's folder.
+        /// Copies a file or a folder, creating the target's folder.
         /// </summary>
         public static void Copy(string source, string target)
         {
+            if (Directory.Exists(source))
+            {
+                // A folder is copied with its tree.
+                Files(source).ForEach(file => Copy(file, Path.Combine(target, Path.GetRelativePath(source, file))));
+                return;
+            }
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(source, target, true);
         }

@@ -155,7 +155,7 @@ namespace AnalyzeEngine
             engine.UsePackage(request.PackageDir);
             var response = new RestoreMounterResponse { Status = PluginStatus.Finished, Msg = "" };
             response.FsList.AddRange(from m in engine.Mounts()
-                                     select new RestoreMounterResponse.Types.FileSystem { Name = Path.GetFileName(m.Path), FsIndex = m.FsIndex, Total = Engine.Files(m.Root).Count });
+                                     select new RestoreMounterResponse.Types.FileSystem { Name = Path.GetFileName(Path.TrimEndingDirectorySeparator(m.Path)), FsIndex = m.FsIndex, Total = Engine.Files(m.Root).Count });
             return Task.FromResult(response);
         }
     }

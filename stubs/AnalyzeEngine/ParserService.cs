@@ -52,43 +52,49 @@ namespace AnalyzeEngine
         {
             var options = request.Options;
             using var status = engine.ParserActions.ProgressStatusChange();
-            using var progress = engine.ParserActions.ProgressValueChange();
             using var log = engine.ParserActions.LogOutput();
             try
             {
                 CopyLocalizations(options.PackageDir);
                 foreach (var key in request.Keys)
                 {
+                    // Progress 0 at the start and 100 at the end, whatever the end, on a stream of
+                    // the key's own that is completed and awaited before its final status.
+                    using var progress = engine.ParserActions.ProgressValueChange();
+                    await progress.RequestStream.WriteAsync(new ValueChangeRequest { Key = key, ProgressValue = 0 });
+                    var end = PluginStatus.Exception;
                     var parser = engine.Find("Parser", key);
                     if (token.IsCancellationRequested || parser == null)
                     {
                         var reason = parser == null ? $"unknown parser {key}" : $"parser {key} was stopped";
                         await log.RequestStream.WriteAsync(new LogOutputRequest { Key = key, LogType = LogType.Error, Msg = reason });
-                        await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = PluginStatus.Exception });
-                        continue;
                     }
-
-                    await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = PluginStatus.Starting });
-                    try
+                    else
                     {
-                        await ParseAsync(parser, options, progress.RequestStream, token);
-                        await log.RequestStream.WriteAsync(new LogOutputRequest { Key = key, LogType = LogType.Info, Msg = $"parser {key} finished" });
-                        await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = PluginStatus.Finished });
+                        await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = PluginStatus.Starting });
+                        try
+                        {
+                            await ParseAsync(parser, options, progress.RequestStream, token);
+                            await log.RequestStream.WriteAsync(new LogOutputRequest { Key = key, LogType = LogType.Info, Msg = $"parser {key} finished" });
+                            end = PluginStatus.Finished;
+                        }
+                        catch (Exception ex)
+                        {
+                            Engine.Log($"parser {key}: {ex}");
+                            await log.RequestStream.WriteAsync(new LogOutputRequest { Key = key, LogType = LogType.Error, Msg = ex.Message });
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        Engine.Log($"parser {key}: {ex}");
-                        await log.RequestStream.WriteAsync(new LogOutputRequest { Key = key, LogType = LogType.Error, Msg = ex.Message });
-                        await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = PluginStatus.Exception });
-                    }
+                    await progress.RequestStream.WriteAsync(new ValueChangeRequest { Key = key, ProgressValue = 100 });
+                    await progress.RequestStream.CompleteAsync();
+                    await progress.ResponseAsync;
+                    await status.RequestStream.WriteAsync(new StatusChangeRequest { Key = key, PluginStatus = end });
                 }
             }
             finally
             {
                 await status.RequestStream.CompleteAsync();
-                await progress.RequestStream.CompleteAsync();
                 await log.RequestStream.CompleteAsync();
-                await Task.WhenAll(status.ResponseAsync, progress.ResponseAsync, log.ResponseAsync);
+                await Task.WhenAll(status.ResponseAsync, log.ResponseAsync);
             }
         }
 
@@ -141,6 +147,7 @@ namespace AnalyzeEngine
             {
                 var file = Path.Combine(options.PackageDir, "Snapshot.json");
                 var snapshot = File.Exists(file) ? JsonConvert.DeserializeObject<SnapshotFile>(File.ReadAllText(file)) : new SnapshotFile();
+                snapshot.Items.RemoveAll(x => x.Key == parser.Key);
                 snapshot.Items.AddRange(items);
                 File.WriteAllText(file, JsonConvert.SerializeObject(snapshot, Formatting.Indented));
             }
@@ -163,7 +170,7 @@ namespace AnalyzeEngine
                 if (mount == null) continue;
                 foreach (var file in Engine.Files(mount.Root).Where(f => Path.GetFileName(f) == table.File))
                 {
-                    foreach (var record in JArray.Parse(File.ReadAllText(file)).OfType<JObject>())
+                    foreach (var record in JsonConvert.DeserializeObject<JArray>(File.ReadAllText(file), Engine.KeepStrings).OfType<JObject>())
                     {
                         var deleted = (bool?)record["Deleted"] ?? false;
                         if ((deleted && !options.Recovery) || (options.Deduplication && seen.Any(x => JToken.DeepEquals(x, record))))
@@ -175,11 +182,14 @@ namespace AnalyzeEngine
                         var row = new JObject();
                         foreach (var property in record.Properties().Where(p => p.Name != "Deleted" && p.Name != "Source"))
                         {
-                            if (columns[property.Name] == null && property.Value.Type != JTokenType.Null)
+                            if (property.Value.Type != JTokenType.Null)
                             {
-                                columns[property.Name] = ColumnType(property.Value.Type);
+                                // A value that does not fit the column's type makes it a text column.
+                                var type = ColumnType(property.Value.Type);
+                                columns[property.Name] = columns[property.Name] == null || (string)columns[property.Name] == type ? type : "System.String";
                             }
-                            row[property.Name] = property.Value;
+                            // Arrays and objects are stored as their JSON text.
+                            row[property.Name] = property.Value is JContainer ? property.Value.ToString(Formatting.None) : property.Value;
                         }
                         row["Deleted"] = deleted;
                         row["Source"] = Convert.ToBase64String(SourceBlob(fsIndex, Engine.ToFsPath(mount.Root, file)));

@@ -11,16 +11,17 @@ namespace AnalyzeKit.Factory
 {
     public static class AnalyzeKitFactory
     {
-        private static readonly Dictionary<(string, string, string), IStorageProvider> storageProviders = new();
+        private static readonly Dictionary<(string, string, string, StorageSetting), IStorageProvider> storageProviders = new();
 
         /// <summary>
-        /// One provider per package, parser key and source app, kept until RemoveStorageProvider.
+        /// One provider per package, parser key, source app and setting, kept until
+        /// RemoveStorageProvider.
         /// </summary>
         public static IStorageProvider CreateStorageProvider(string packagePath, string parserKey, string sourceApp, StorageSetting setting)
         {
             lock (storageProviders)
             {
-                var key = (packagePath, parserKey, sourceApp);
+                var key = (packagePath, parserKey, sourceApp, setting);
                 if (!storageProviders.TryGetValue(key, out var provider))
                 {
                     storageProviders[key] = provider = new StorageProvider(StorageFile(packagePath, parserKey, sourceApp), setting);

@@ -95,18 +95,19 @@ namespace AnalyzeKit.Factory.Search
             foreach (var item in snapshot.Items.Where(x => IsSearched(searchParams, x.Key)))
             {
                 var table = AnalyzeKitFactory.CreateStorageProvider(packagePath, item.Key, item.SourceApp, setting).GetTableProvider(item.ModelType);
-                var ids = (from record in table?.Get(item.Ids) ?? Enumerable.Empty<Dictionary<string, object>>()
-                           where record.Values.OfType<string>().Any(v => v.Contains(keyword, StringComparison.OrdinalIgnoreCase))
-                           select (int)record["Id"]).ToList();
-                if (ids.Count > 0)
+                var hits = (from record in table?.Get(item.Ids) ?? Enumerable.Empty<Dictionary<string, object>>()
+                            where record.Values.OfType<string>().Any(v => v.Contains(keyword, StringComparison.OrdinalIgnoreCase))
+                            select record).ToList();
+                if (hits.Count > 0)
                 {
                     yield return new SnapshotItem
                     {
                         Key = item.Key,
                         SourceApp = item.SourceApp,
                         ModelType = item.ModelType,
-                        Ids = ids,
-                        Total = ids.Count,
+                        Ids = hits.Select(x => (int)x["Id"]).ToList(),
+                        Total = hits.Count,
+                        TotalRecovery = hits.Count(x => x.TryGetValue("Deleted", out var deleted) && deleted is true),
                         RuleFilePath = item.RuleFilePath,
                         RulePath = item.RulePath
                     };

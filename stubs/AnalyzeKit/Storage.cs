@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AnalyzeKit.Storage.Base;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace AnalyzeKit.Storage.Base
@@ -110,7 +111,10 @@ namespace AnalyzeKit.Storage
             this.setting = setting ?? new StorageSetting();
         }
 
-        private JObject Read() => File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : null;
+        /// <summary>
+        /// Date-like strings are read as they are written.
+        /// </summary>
+        private JObject Read() => File.Exists(file) ? JsonConvert.DeserializeObject<JObject>(File.ReadAllText(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : null;
 
         public string GetUserData() => Read()?["UserData"]?.ToString() ?? "{}";
 
