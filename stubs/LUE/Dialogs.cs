@@ -1,6 +1,8 @@
 // Replacement of LUE's light dialogs: a host control and the call that shows a model's view in
 // it. WPF types.
 using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,9 +22,12 @@ namespace LUE.Dialogs
 
     public static class LightDialog
     {
+        private static readonly ConditionalWeakTable<LightDialogHost, SemaphoreSlim> shown = new ConditionalWeakTable<LightDialogHost, SemaphoreSlim>();
+
         /// <summary>
         /// Shows the view named as the model's type less "_Model" (same namespace and assembly) in
-        /// the host, with the model as its DataContext, and removes it when the model closes.
+        /// the host, with the model as its DataContext, and removes it when the model closes. One
+        /// dialog at a time per host: a second call waits until the shown model closes.
         /// </summary>
         public static async Task<T> ShowAsync<T>(LightDialogHost host, T model) where T : DialogModel
         {
@@ -36,13 +41,23 @@ namespace LUE.Dialogs
                 throw new InvalidOperationException($"No view for {modelType.FullName}");
             }
 
+            var gate = shown.GetValue(host, _ => new SemaphoreSlim(1, 1));
+            await gate.WaitAsync().ConfigureAwait(false);
             FrameworkElement view = null;
-            await MyApp.InvokeAsync(() =>
+            try
             {
-                view = (FrameworkElement)Activator.CreateInstance(viewType);
-                view.DataContext = model;
-                host.Content = view;
-            }, DispatcherPriority.Normal).ConfigureAwait(false);
+                await MyApp.InvokeAsync(() =>
+                {
+                    view = (FrameworkElement)Activator.CreateInstance(viewType);
+                    view.DataContext = model;
+                    host.Content = view;
+                }, DispatcherPriority.Normal).ConfigureAwait(false);
+            }
+            catch
+            {
+                gate.Release();
+                throw;
+            }
 
             _ = model.WaitCloseAsync().ContinueWith(_ => MyApp.InvokeAsync(() =>
             {
@@ -50,6 +65,7 @@ namespace LUE.Dialogs
                 {
                     host.Content = null;
                 }
+                gate.Release();
             }, DispatcherPriority.Normal));
 
             return model;

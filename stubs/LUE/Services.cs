@@ -2,7 +2,6 @@
 // interface and the region manager.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 
@@ -48,12 +47,13 @@ namespace LUE.Interfaces
 namespace LUE.Navigator.Region
 {
     /// <summary>
-    /// Named regions of a view; Clear empties them all.
+    /// Named regions of a view; Clear empties them all. Nothing here adds a region, so this
+    /// stand-in holds none.
     /// </summary>
     public class RegionManager
     {
-        public Dictionary<string, object> Regions { get; } = new Dictionary<string, object>();
-
-        public void Clear() => Regions.Clear();
+        public void Clear()
+        {
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Collections.Specialized;
+using System.Threading;
 
 namespace Swordfish.NET.Collections
 {
@@ -21,7 +22,28 @@ namespace Swordfish.NET.Collections
         {
         }
 
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
+        private ImmutableList<(NotifyCollectionChangedEventHandler Handler, SynchronizationContext Context)> handlers =
+            ImmutableList<(NotifyCollectionChangedEventHandler, SynchronizationContext)>.Empty;
+
+        /// <summary>
+        /// Each handler is called on the SynchronizationContext that was current when it
+        /// subscribed (posted, in order), directly when there was none or it is the current one.
+        /// </summary>
+        public event NotifyCollectionChangedEventHandler CollectionChanged
+        {
+            add
+            {
+                lock (sync) handlers = handlers.Add((value, SynchronizationContext.Current));
+            }
+            remove
+            {
+                lock (sync)
+                {
+                    var index = handlers.FindIndex(x => x.Handler == value);
+                    if (index >= 0) handlers = handlers.RemoveAt(index);
+                }
+            }
+        }
 
         /// <summary>
         /// A snapshot of the items at the time of the call; later changes do not alter it.
@@ -77,6 +99,19 @@ namespace Swordfish.NET.Collections
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        private void Raise(NotifyCollectionChangedEventArgs args) => CollectionChanged?.Invoke(this, args);
+        private void Raise(NotifyCollectionChangedEventArgs args)
+        {
+            foreach (var (handler, context) in handlers)
+            {
+                if (context == null || context == SynchronizationContext.Current)
+                {
+                    handler(this, args);
+                }
+                else
+                {
+                    context.Post(_ => handler(this, args), null);
+                }
+            }
+        }
     }
 }
