@@ -12,7 +12,7 @@ public class EngineProcessTests
     /// <summary>
     /// The stand-in engine that the same build produced beside this test.
     /// </summary>
-    private static string EnginePath()
+    internal static string EnginePath()
     {
         var output = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
         var root = output.Parent.Parent.Parent.Parent.Parent.FullName;
