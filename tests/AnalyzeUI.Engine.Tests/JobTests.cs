@@ -80,6 +80,8 @@ public class JobTests : IClassFixture<EngineFixture>
 
         var results = context.MountContext.MountResultInfos;
         Assert.Equal(new[] { true, false, true }, results.Select(x => x.IsError));
+        Assert.Contains("cancelled", results[0].Message);
+        Assert.Equal(new[] { ProgressStatus.Successful, ProgressStatus.Failed }, context.MountContext.Progresses.Select(x => x.Status));
         Assert.Equal(1, results[1].Total);
         Assert.Equal(-1, results[2].Index);
         Assert.Null(fixture.Manager.DialogHost.Content);
