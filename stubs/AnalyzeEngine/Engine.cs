@@ -107,11 +107,11 @@ namespace AnalyzeEngine
             {
                 if (PackageDir == packageDir) return;
                 PackageDir = packageDir;
-                nextFsIndex = 0;
                 var file = MountsFile(packageDir);
                 mounts = File.Exists(file)
                     ? JsonConvert.DeserializeObject<List<MountItem>>(File.ReadAllText(file)).ToDictionary(x => x.FsIndex)
                     : new Dictionary<int, MountItem>();
+                nextFsIndex = mounts.Count == 0 ? 0 : mounts.Keys.Max() + 1;
             }
         }
 
@@ -122,12 +122,7 @@ namespace AnalyzeEngine
         /// </summary>
         public int NextFsIndex()
         {
-            lock (sync)
-            {
-                var index = Math.Max(nextFsIndex, mounts.Count == 0 ? 0 : mounts.Keys.Max() + 1);
-                nextFsIndex = index + 1;
-                return index;
-            }
+            lock (sync) return nextFsIndex++;
         }
 
         public void AddMount(MountItem item)
