@@ -114,7 +114,9 @@ namespace AnalyzeKit.Storage
         /// <summary>
         /// Date-like strings are read as they are written.
         /// </summary>
-        private JObject Read() => File.Exists(file) ? JsonConvert.DeserializeObject<JObject>(File.ReadAllText(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : null;
+        private static readonly JsonSerializerSettings keepStrings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+
+        private JObject Read() => File.Exists(file) ? JsonConvert.DeserializeObject<JObject>(File.ReadAllText(file), keepStrings) : null;
 
         public string GetUserData() => Read()?["UserData"]?.ToString() ?? "{}";
 
