@@ -36,9 +36,12 @@ internal static class ByteStringHelper
             {
                 // Any format System.Drawing can read is re-encoded as PNG; undecodable bytes fall
                 // through to null.
-                var bmp = new Bitmap(stream);
+                using var bmp = new Bitmap(stream);
                 bmp.Save(imgPng, ImageFormat.Png);
             }
+
+            // Saving leaves the stream at its end; the decoder reads from the current position.
+            imgPng.Position = 0;
 
             var bi = new BitmapImage();
             bi.BeginInit();
