@@ -19,7 +19,20 @@ public static class ParserPluginSortHelper
 {
     private static readonly Lazy<EngineService> engineService = Service.GetServiceLazy<EngineService>();
 
-    public static string CasePath { get; set; } = string.Empty;
+    private static string casePath = string.Empty;
+
+    /// <summary>
+    /// Setting another case path drops the list loaded for the earlier case.
+    /// </summary>
+    public static string CasePath
+    {
+        get => casePath;
+        set
+        {
+            if (casePath != value) parserPlugin = [];
+            casePath = value;
+        }
+    }
     private static List<SearchParserPlugin> parserPlugin = [];
 
     public static int GetPriorityByString(string categoryStr, string appName)
@@ -107,8 +120,8 @@ public static class ParserPluginSortHelper
 
     public static string GetCategoryByPluginKey(string parserPluginKey, bool isReader)
     {
-        // The list is filled on first use and then reused, whatever isReader or CasePath later
-        // become; an empty load is tried again next time.
+        // The list is filled on first use and then reused until CasePath changes, whatever isReader
+        // later becomes; an empty load is tried again next time.
         if (!parserPlugin.Any())
         {
             if (isReader)

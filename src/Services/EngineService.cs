@@ -39,28 +39,33 @@ namespace AnalyzeUI.Engine.Services
                 // result from an earlier run is retried.
                 if (MounterPlugins?.Count > 0 && ParserPlugins?.Count > 0) return;
                 var client = CreateClient();
-                await client.StartAsync().ConfigureAwait(false);
-                // If the client did not come up, the lists stay null and the method returns
-                // without exiting the client.
-                if (client.Funcs == null) return;
-                var main = client.Funcs.MainFuncs;
-                MounterPlugins = await main.GetMounterPluginsAsync().ConfigureAwait(false);
-                var parsers = await main.GetParserPluginsAsync().ConfigureAwait(false);
-                // Parsers whose names start with the data-file prefix are split into their own
-                // list; the two lists never overlap.
-                ParserPlugins = parsers.Where(x =>
+                try
                 {
-                    if (x.Name.StartsWith("数据文件", StringComparison.Ordinal)) return false;
-                    return true;
-                }).ToList();
-
-                DataFileParserPlugins = parsers.Where(x =>
-                {
-                    if (x.Name.StartsWith("数据文件", StringComparison.Ordinal))
+                    await client.StartAsync().ConfigureAwait(false);
+                    // If the client did not come up, the lists stay null; the finally still exits it.
+                    if (client.Funcs == null) return;
+                    var main = client.Funcs.MainFuncs;
+                    MounterPlugins = await main.GetMounterPluginsAsync().ConfigureAwait(false);
+                    var parsers = await main.GetParserPluginsAsync().ConfigureAwait(false);
+                    // Parsers whose names start with the data-file prefix are split into their own
+                    // list; the two lists never overlap.
+                    ParserPlugins = parsers.Where(x =>
+                    {
+                        if (x.Name.StartsWith("数据文件", StringComparison.Ordinal)) return false;
                         return true;
-                    return false;
-                }).ToList();
-                await client.ExitAsync().ConfigureAwait(false);
+                    }).ToList();
+
+                    DataFileParserPlugins = parsers.Where(x =>
+                    {
+                        if (x.Name.StartsWith("数据文件", StringComparison.Ordinal))
+                            return true;
+                        return false;
+                    }).ToList();
+                }
+                finally
+                {
+                    await client.ExitAsync().ConfigureAwait(false);
+                }
             }
             finally
             {

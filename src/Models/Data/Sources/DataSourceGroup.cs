@@ -46,11 +46,16 @@ namespace AnalyzeUI.Engine.Models.Data.Sources
         public string SourceApp { get; }
 
         /// <summary>
-        /// Replaces both lazies so the next access opens storage again; the earlier provider is not
-        /// removed here.
+        /// Replaces both lazies so the next access opens storage again; on a later init the earlier
+        /// provider, if opened, is removed first.
         /// </summary>
         private void InitDataProvider(bool isFirstInit)
         {
+            if (!isFirstInit && this.storageProvider.IsValueCreated)
+            {
+                AnalyzeKitFactory.RemoveStorageProvider(this.storageProvider.Value);
+            }
+
             this.storageProvider = new Lazy<IStorageProvider>(() => AnalyzeKitFactory.CreateStorageProvider(packagePath, parserKey, SourceApp, storageSetting));
             this.tableProvider = new Lazy<ITableProvider>(() => this.storageProvider.Value.GetTableProvider(type));
         }
