@@ -46,15 +46,12 @@ namespace AnalyzeUI.Engine.Models.Data.Sources
         public string SourceApp { get; }
 
         /// <summary>
-        /// Replaces both lazies so the next access opens storage again; on a later init the earlier
-        /// provider, if opened, is removed first.
+        /// Replaces both lazies so the next access opens storage again; on a later init Dispose first
+        /// removes the earlier provider, if opened.
         /// </summary>
         private void InitDataProvider(bool isFirstInit)
         {
-            if (!isFirstInit && this.storageProvider.IsValueCreated)
-            {
-                AnalyzeKitFactory.RemoveStorageProvider(this.storageProvider.Value);
-            }
+            if (!isFirstInit) Dispose();
 
             this.storageProvider = new Lazy<IStorageProvider>(() => AnalyzeKitFactory.CreateStorageProvider(packagePath, parserKey, SourceApp, storageSetting));
             this.tableProvider = new Lazy<ITableProvider>(() => this.storageProvider.Value.GetTableProvider(type));
