@@ -121,8 +121,8 @@ namespace AnalyzeUI.Engine.Funcs
 
             // Times are taken as DateTime ticks. Zero or negative means no time, so 0 becomes null
             // and not 0001-01-01.
-            DateTime? creationTime = node.CreationTime <= 0 ? (DateTime?)null : new DateTime((long)node.CreationTime);
-            DateTime? modifyTime = node.ModifiedTime <= 0 ? (DateTime?)null : new DateTime((long)node.ModifiedTime);
+            DateTime? creationTime = node.CreationTime <= 0 ? null : new DateTime(node.CreationTime);
+            DateTime? modifyTime = node.ModifiedTime <= 0 ? null : new DateTime(node.ModifiedTime);
 
             return new FileSystemNode(fileSystemGreeter, packagePath, node.FsIndex, node.Name, nodeType, node.Size, node.AbsolutePath, node.LocalPath, creationTime, modifyTime, status);
         }

@@ -46,7 +46,7 @@ namespace AnalyzeUI.Engine.Funcs
         /// </summary>
         public async Task InitAsync()
         {
-            var response = await greeter.InitAsync(new InitRequest()
+            await greeter.InitAsync(new InitRequest()
             {
                 ClientHost = "127.0.0.1",
                 ClientPort = port,

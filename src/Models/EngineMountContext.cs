@@ -142,7 +142,7 @@ namespace AnalyzeUI.Engine.Models
         {
             var progressInfo = Progresses.FindProgressInfo(GetKey(mounterKey, path));
             // The incoming value is a percentage: 50 becomes 0.5.
-            progressInfo.Progress = (double)progress / 100;
+            progressInfo.Progress = progress / 100;
             
             FindFileSystemNode(mounterKey, path).Loading.Progress = progressInfo.Progress;
 
