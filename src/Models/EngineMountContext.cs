@@ -32,7 +32,7 @@ namespace AnalyzeUI.Engine.Models
         /// Holds the index set by SetFsIndex for each GetKey(mounterKey, path) key; setting the
         /// same pair twice overwrites the earlier index.
         /// </summary>
-        private readonly Dictionary<string, int> fsIndexs = new Dictionary<string, int>();
+        private readonly Dictionary<string, int> fsIndexes = new Dictionary<string, int>();
 
         public EngineMountContext(EngineContext engineContext, EngineService engineService, IEngineDataInterceptionService engineDataInterceptionService)
         {
@@ -183,7 +183,7 @@ namespace AnalyzeUI.Engine.Models
         }
 
         public void SetFsIndex(string mounterKey, string path, int index)
-         => fsIndexs[GetKey(mounterKey, path)] = index;
-        public int[] GetFsIndexes() => fsIndexs.Values.ToArray();
+         => fsIndexes[GetKey(mounterKey, path)] = index;
+        public int[] GetFsIndexes() => fsIndexes.Values.ToArray();
     }
 }

@@ -10,12 +10,12 @@ namespace AnalyzeUI.Engine.Models
     public class ResourceProgressInfo : Model
     {
         private string header = string.Empty;
-        private int valueFiled;
+        private int valueField;
         private int maxValue;
         private ProgressStatus status;
 
         public string Header { get => header; set => SetValue(ref header, value); }
-        public int Value { get => valueFiled; set => SetValue(ref valueFiled, value, () =>
+        public int Value { get => valueField; set => SetValue(ref valueField, value, () =>
         {
             OnPropertyChanged(nameof(Progress));
         }); }

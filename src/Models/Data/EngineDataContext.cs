@@ -206,7 +206,7 @@ namespace AnalyzeUI.Engine.Models.Data
                     {
                         subNode.Header = this.LangContext.GetNode(sourcePlugin, ruleNode.Config.Key, isApp);
                     }
-                    subNode.Icon = LoadBitmapImageFormBase64(ruleNode.Config.Icon?.Base64);
+                    subNode.Icon = LoadBitmapImageFromBase64(ruleNode.Config.Icon?.Base64);
                 });
             }
 
@@ -259,7 +259,7 @@ namespace AnalyzeUI.Engine.Models.Data
         /// <summary>
         /// Invalid base64 throws inside the try and ends in the default icon.
         /// </summary>
-        private static System.Windows.Media.Imaging.BitmapImage LoadBitmapImageFormBase64(string base64)
+        private static System.Windows.Media.Imaging.BitmapImage LoadBitmapImageFromBase64(string base64)
         {
             try
             {
