@@ -38,14 +38,14 @@ public sealed class EngineParserCallbacks : AnalyzeParserActionsGreeter.AnalyzeP
         {
             try
             {
-                var resp = requestStream.Current;
+                var request = requestStream.Current;
                 // The two views are notified in separate try blocks, so a failure in the analysis
                 // view still lets the data view receive the same message.
                 try
                 {
                     // Ids is copied to a fresh list for each receiver, so neither can alter the
                     // other's list.
-                    engineContext.AnalyzeContext.OnDataNotify(resp.Key, resp.SourceApp, resp.ModelType, resp.Ids.ToList(), resp.Total, resp.TotalRecovery, resp.RuleFilePath, resp.RulePath);
+                    engineContext.AnalyzeContext.OnDataNotify(request.Key, request.SourceApp, request.ModelType, request.Ids.ToList(), request.Total, request.TotalRecovery, request.RuleFilePath, request.RulePath);
                 }
                 catch (Exception e)
                 {
@@ -54,7 +54,7 @@ public sealed class EngineParserCallbacks : AnalyzeParserActionsGreeter.AnalyzeP
 
                 try
                 {
-                    engineContext.DataContext.OnDataNotify(resp.Key, resp.SourceApp, resp.ModelType, resp.Ids.ToList(), resp.Total, resp.TotalRecovery, resp.RuleFilePath, resp.RulePath);
+                    engineContext.DataContext.OnDataNotify(request.Key, request.SourceApp, request.ModelType, request.Ids.ToList(), request.Total, request.TotalRecovery, request.RuleFilePath, request.RulePath);
                 }
                 catch (Exception e)
                 {
@@ -85,8 +85,8 @@ public sealed class EngineParserCallbacks : AnalyzeParserActionsGreeter.AnalyzeP
         {
             try
             {
-                var resp = requestStream.Current;
-                engineContext.AnalyzeContext.OnParserLog(resp.Key, resp.LogType, resp.Msg);
+                var request = requestStream.Current;
+                engineContext.AnalyzeContext.OnParserLog(request.Key, request.LogType, request.Msg);
             }
             catch (Exception e)
             {
@@ -110,8 +110,8 @@ public sealed class EngineParserCallbacks : AnalyzeParserActionsGreeter.AnalyzeP
         {
             try
             {
-                var resp = requestStream.Current;
-                engineContext.AnalyzeContext.OnParserStatusChanged(resp.Key, resp.PluginStatus);
+                var request = requestStream.Current;
+                engineContext.AnalyzeContext.OnParserStatusChanged(request.Key, request.PluginStatus);
             }
             catch (Exception e)
             {
@@ -133,8 +133,8 @@ public sealed class EngineParserCallbacks : AnalyzeParserActionsGreeter.AnalyzeP
         {
             try
             {
-                var resp = requestStream.Current;
-                engineContext.AnalyzeContext.OnParserProgressChanged(resp.Key, resp.ProgressValue);
+                var request = requestStream.Current;
+                engineContext.AnalyzeContext.OnParserProgressChanged(request.Key, request.ProgressValue);
             }
             catch (Exception e)
             {

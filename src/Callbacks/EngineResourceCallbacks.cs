@@ -32,9 +32,9 @@ public sealed class EngineResourceCallbacks : AnalyzeResourceActionsGreeter.Anal
         {
             try
             {
-                var resp = requestStream.Current;
+                var request = requestStream.Current;
                 // Value and MaxValue are passed as sent, with no check on range or zero maximum.
-                engineContext.ResourceContext.OnProgressChanged(resp.Value, resp.MaxValue);
+                engineContext.ResourceContext.OnProgressChanged(request.Value, request.MaxValue);
             }
             catch (Exception e)
             {

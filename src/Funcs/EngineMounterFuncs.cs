@@ -23,30 +23,30 @@ namespace AnalyzeUI.Engine.Funcs
         /// Failures are never thrown. They are reported through OnMounted with fsIndex -1, total -1
         /// and completed set to true, so the UI always leaves its mounting state.
         /// </summary>
-        public async Task RunAsync(EngineMountData dataPath)
+        public async Task RunAsync(EngineMountData mountData)
         {
-            var path = dataPath.Path;
+            var path = mountData.Path;
             try
             {
                 var request = new RunMounterRequest()
                 {
                     PackageDir = engineContext.PackagePath,
-                    Key = dataPath.MounterKey,
+                    Key = mountData.MounterKey,
                     Path = path
                 };
                 // Mounting is announced before the package folder is created and before the call,
                 // so the UI shows progress while the service works.
-                engineContext.MountContext.OnMounting(dataPath.MounterKey, dataPath.Path);
+                engineContext.MountContext.OnMounting(mountData.MounterKey, mountData.Path);
                 request.PackageDir.CreateFolder();
                 var response = await greeter.RunAsync(request).ResponseAsync.ConfigureAwait(false);
 
                 // The index is recorded before OnMounted so that handlers see it in GetFsIndexes.
-                engineContext.MountContext.SetFsIndex(dataPath.MounterKey, path, response.FsIndex);
-                engineContext.MountContext.OnMounted(dataPath.MounterKey, path, response.FsIndex, response.Total, response.Status == Progress.Types.PluginStatus.Completed, response.Msg);
+                engineContext.MountContext.SetFsIndex(mountData.MounterKey, path, response.FsIndex);
+                engineContext.MountContext.OnMounted(mountData.MounterKey, path, response.FsIndex, response.Total, response.Status == Progress.Types.PluginStatus.Completed, response.Msg);
             }
             catch (Exception ex)
             {
-                engineContext.MountContext.OnMounted(dataPath.MounterKey, path, -1, -1, true, ex.Message);
+                engineContext.MountContext.OnMounted(mountData.MounterKey, path, -1, -1, true, ex.Message);
                 Log.Error("EngineMounterFuncs.RunAsync", ex);
             }
         }

@@ -29,11 +29,11 @@ public static class ParserPluginSortHelper
         get => casePath;
         set
         {
-            if (casePath != value) parserPlugin = [];
+            if (casePath != value) parserPlugins = [];
             casePath = value;
         }
     }
-    private static List<SearchParserPlugin> parserPlugin = [];
+    private static List<SearchParserPlugin> parserPlugins = [];
 
     public static int GetPriorityByString(string categoryStr, string appName)
     {
@@ -55,29 +55,29 @@ public static class ParserPluginSortHelper
 
     private static int CategoryPriority(DataNodeType category)
     {
-        int id = 0;
+        int priority = 0;
         switch (category)
         {
             case DataNodeType.AppCategory_Base:
                 // Category steps are 1000 apart, above the app rank of at most 999, so a category
                 // never overlaps the next. For example, IM with "QQ2" gives 10001000 + 4 =
                 // 10001004.
-                id = 10000000;
+                priority = 10000000;
                 break;
 
             case DataNodeType.AppCategory_IM:
-                id = 10001000;
+                priority = 10001000;
                 break;
 
             case DataNodeType.AppCategory_IntlIM:
-                id = 10002000;
+                priority = 10002000;
                 break;
 
             default:
-                id = 99999000;
+                priority = 99999000;
                 break;
         }
-        return id;
+        return priority;
     }
 
     private static int PluginPriority(string appName)
@@ -114,22 +114,22 @@ public static class ParserPluginSortHelper
             return string.Empty;
         }
         // An unknown key gives "AppCategory_" with nothing after it.
-        var category = engineService.Value.ParserPlugins.FirstOrDefault(x => x.Key == parserPluginKey);
-        return "AppCategory_" + category?.Category;
+        var plugin = engineService.Value.ParserPlugins.FirstOrDefault(x => x.Key == parserPluginKey);
+        return "AppCategory_" + plugin?.Category;
     }
 
     public static string GetCategoryByPluginKey(string parserPluginKey, bool isReader)
     {
         // The list is filled on first use and then reused until CasePath changes, whatever isReader
         // later becomes; an empty load is tried again next time.
-        if (!parserPlugin.Any())
+        if (!parserPlugins.Any())
         {
             if (isReader)
             {
                 var path = PathExtensions.Combine(CasePath, "ParserPlugins.json");
                 if (path.Exists())
                 {
-                    parserPlugin = JsonConfigHelper.Load<List<SearchParserPlugin>>(path);
+                    parserPlugins = JsonConfigHelper.Load<List<SearchParserPlugin>>(path);
                 }
             }
             else
@@ -140,11 +140,11 @@ public static class ParserPluginSortHelper
                 {
                     return string.Empty;
                 }
-                parserPlugin = engineService.Value.ParserPlugins
+                parserPlugins = engineService.Value.ParserPlugins
                     .Select(a => new SearchParserPlugin(a.Name, a.Version, a.Platform, a.Key, a.Category)).ToList();
             }
         }
-        var category = parserPlugin.FirstOrDefault(x => x.Key == parserPluginKey);
-        return "AppCategory_" + category?.Category;
+        var plugin = parserPlugins.FirstOrDefault(x => x.Key == parserPluginKey);
+        return "AppCategory_" + plugin?.Category;
     }
 }

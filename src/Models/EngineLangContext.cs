@@ -54,13 +54,13 @@ namespace AnalyzeUI.Engine.Models
                     {
                         if (langFileName.FileExists())
                         {
-                            var langMe = CsvFile.Load<LangCsv>(langFileName, null);
-                            var langMap2 = new Dictionary<string, string[]>();
-                            foreach (var lang in langMe)
+                            var langRows = CsvFile.Load<LangCsv>(langFileName, null);
+                            var loadedLangMap = new Dictionary<string, string[]>();
+                            foreach (var lang in langRows)
                             {
-                                langMap2[lang.Key] = new[] { lang.zh_CN, lang.en_US, lang.pt_PT };
+                                loadedLangMap[lang.Key] = new[] { lang.zh_CN, lang.en_US, lang.pt_PT };
                             }
-                            cache[source] = langMap2;
+                            cache[source] = loadedLangMap;
                         }
                         else
                         {
